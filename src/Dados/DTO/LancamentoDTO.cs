@@ -1,0 +1,42 @@
+using System;
+using System.Data;
+
+namespace Arredondar.Negocios.Dados.DTO
+{
+    public class LancamentoDTO
+    {
+        public LancamentoDTO()
+        {
+
+        }
+
+        public LancamentoDTO(IDataReader dr1)
+        {
+            Completar(dr1);
+        }
+
+        /// <summary>
+        /// Property names stay lowercase because JSON serialization uses them as the field names
+        /// sent to the service.
+        /// </summary>
+        public int id { get; set; }
+
+        public string cnpj { get; set; }
+
+        public string datatransacao { get; set; }
+
+        public decimal valorarredondado { get; set; }
+
+        public void Completar(IDataReader dr1)
+        {
+            id = dr1.GetInt32(dr1.GetOrdinal("ID"));
+            var dataLancamento = dr1.GetDateTime(dr1.GetOrdinal("DATA_LANCAMENTO"));
+            // Dates are sent as yyyyMMdd text, so 5 March 2024 becomes "20240305" with no time
+            // part.
+            datatransacao = dataLancamento.ToString("yyyyMMdd");
+            valorarredondado = dr1.GetDecimal(dr1.GetOrdinal("VALOR"));
+            // Trimmed because the column may be padded; GetString throws if CNPJ is NULL.
+            cnpj = dr1.GetString(dr1.GetOrdinal("CNPJ")).Trim();
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Net;
+using Newtonsoft.Json;
+using System.Configuration;
+using Arredondar.Negocios.Dados.Repositorio;
+using Arredondar.Negocios.Dados.DTO;
+using Arredondar.Negocios.Dados.Token;
+using System.Data.SqlClient;
+
+namespace Arredondar.Negocios
+{
+    public class RequestDados
+    {
+        /// <summary>
+        /// Posts each pending transaction on its own call; one failing item is logged and the loop
+        /// moves on to the next.
+        /// </summary>
+        public static void EnviarDados()
+        {
+            var json = LancamentoRepositorio.ObterLancamentos();
+
+            // An empty list still writes a success row, so every run leaves at least one log
+            // entry.
+            if (json.Count == 0)
+                LogRepositorio.LogSucesso("Não há lançamentos!");
+            else
+            { 
+                foreach (var item in json)
+                {
+                    // Read per item, so only the exact string "True" selects the test endpoints.
+                    var ambienteTeste = ConfigurationManager.AppSettings["ambienteHomologacao"] == "True";
+
+                    var jsonT = JsonConvert.SerializeObject(item);
+                    // A fresh token per item; it changes only when the date changes, since it
+                    // hashes today's date.
+                    var token = Token.GerarToken();
+                    var chaveTestesOrProducao = (ambienteTeste ? "webTestes" : "web");
+                    // The transaction travels in the query string as a one-element JSON array,
+                    // appended right after the token, so the configured base address must end
+                    // where the token belongs.
+                    var textoTrim = ConfigurationManager.AppSettings[chaveTestesOrProducao] + token + "&transacoes=[" + jsonT + "]";
+
+                    try
+                    {
+                        System.Net.HttpWebRequest request = (HttpWebRequest)WebRequest.Create(textoTrim);
+
+                        request.ContentType = "application/json";
+                        request.Method = "POST";
+
+                        // GetResponse throws on a non-success status, which skips the confirmation
+                        // below and lands in the outer catch with the sent data.
+                        using (var sr = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()))
+                        {
+                            sr.ReadToEnd();
+                        }
+
+                        // Marking as sent runs only after the service answered; if it fails here
+                        // the item stays pending and is posted again next run.
+                        try
+                        {
+                            string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["connection_BD"].ConnectionString;
+
+                            var script = string.Format("exec LX_ARREDONDAR_CONFIRMA_ENVIO_WS @id;");
+
+                            using (SqlConnection conn = new SqlConnection(connectionString))
+                            {
+                                SqlCommand command = new SqlCommand(script, conn);
+
+                                conn.Open();
+
+                                // The id comes from the same row that was serialized and sent.
+                                command.Parameters.AddWithValue("@id", item.id);
+                                SqlDataReader drConsulta = command.ExecuteReader();
+
+                                command.Connection.Close();
+                                conn.Close();
+                            }
+
+                            LogRepositorio.LogSucesso("Serviço executado com sucesso!\nDados de Envio:\n" + jsonT);
+                        }
+                        catch (Exception)
+                        {
+                            // The real database error is replaced by a fixed message, so its
+                            // details never reach the log.
+                            LogRepositorio.LogErro(new Exception("Exceção do tipo System.Exception foi acionada."));
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        LogRepositorio.LogErro(e, "\nDados de Envio:\n" + jsonT);
+                    }
+                }
+            }
+            
+        }
+    }
+}
