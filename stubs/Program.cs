@@ -14,8 +14,10 @@ namespace Arredondar.Negocios.Stubs
         public static void Main()
         {
             SqlServidor.Banco = JsonConvert.DeserializeObject<Banco>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "banco.json")));
+            WebServico.Chave = SqlServidor.Banco.Chave;
             SqlServidor.Iniciar();
-            Console.WriteLine("SQL Server em 127.0.0.1:1433. Ctrl+C encerra.");
+            WebServico.Iniciar();
+            Console.WriteLine("SQL Server em 127.0.0.1:1433, serviço web em http://127.0.0.1:5080/. Ctrl+C encerra.");
             Thread.Sleep(Timeout.Infinite);
         }
     }
