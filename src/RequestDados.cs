@@ -79,11 +79,9 @@ namespace Arredondar.Negocios
 
                             LogRepositorio.LogSucesso("Serviço executado com sucesso!\nDados de Envio:\n" + jsonT);
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
-                            // The real database error is replaced by a fixed message, so its
-                            // details never reach the log.
-                            LogRepositorio.LogErro(new Exception("Exceção do tipo System.Exception foi acionada."));
+                            LogRepositorio.LogErro(e, "\nDados de Envio:\n" + jsonT);
                         }
                     }
                     catch (Exception e)

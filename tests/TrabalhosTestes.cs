@@ -33,6 +33,7 @@ namespace Arredondar.Negocios.Testes
             SqlServidor.Banco = new Banco { Chave = Chave };
             WebServico.Chave = Chave;
             WebServico.Recebidas.Clear();
+            SqlServidor.Recusada = null;
         }
 
         static void Pendentes()
@@ -74,6 +75,21 @@ namespace Arredondar.Negocios.Testes
             RequestDados.EnviarDados();
 
             Assert.Empty(WebServico.Recebidas);
+            Assert.True(SqlServidor.Banco.Lancamentos.TrueForAll(l => !l.Enviado));
+            Assert.Equal(new[] { false, false }, SqlServidor.Banco.Logs.ConvertAll(l => l.Sucesso));
+            Assert.EndsWith("\nDados de Envio:\n" + Json1, SqlServidor.Banco.Logs[0].Detalhe);
+            Assert.EndsWith("\nDados de Envio:\n" + Json2, SqlServidor.Banco.Logs[1].Detalhe);
+        }
+
+        [Fact]
+        public void EnviarDados_ConfirmacaoRecusadaRegistraErroComDados()
+        {
+            Pendentes();
+            SqlServidor.Recusada = "exec LX_ARREDONDAR_CONFIRMA_ENVIO_WS @id;";
+
+            RequestDados.EnviarDados();
+
+            Assert.Equal(2, WebServico.Recebidas.Count);
             Assert.True(SqlServidor.Banco.Lancamentos.TrueForAll(l => !l.Enviado));
             Assert.Equal(new[] { false, false }, SqlServidor.Banco.Logs.ConvertAll(l => l.Sucesso));
             Assert.EndsWith("\nDados de Envio:\n" + Json1, SqlServidor.Banco.Logs[0].Detalhe);
