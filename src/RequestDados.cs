@@ -18,15 +18,15 @@ namespace Arredondar.Negocios
         /// </summary>
         public static void EnviarDados()
         {
-            var json = LancamentoRepositorio.ObterLancamentos();
+            var lancamentos = LancamentoRepositorio.ObterLancamentos();
 
             // An empty list still writes a success row, so every run leaves at least one log
             // entry.
-            if (json.Count == 0)
+            if (lancamentos.Count == 0)
                 LogRepositorio.LogSucesso("Não há lançamentos!");
             else
             { 
-                foreach (var item in json)
+                foreach (var item in lancamentos)
                 {
                     // Read per item, so only the exact string "True" selects the test endpoints.
                     var ambienteTeste = ConfigurationManager.AppSettings["ambienteHomologacao"] == "True";
@@ -39,11 +39,11 @@ namespace Arredondar.Negocios
                     // The transaction travels in the query string as a one-element JSON array,
                     // appended right after the token, so the configured base address must end
                     // where the token belongs.
-                    var textoTrim = ConfigurationManager.AppSettings[chaveTestesOrProducao] + token + "&transacoes=[" + jsonT + "]";
+                    var endereco = ConfigurationManager.AppSettings[chaveTestesOrProducao] + token + "&transacoes=[" + jsonT + "]";
 
                     try
                     {
-                        System.Net.HttpWebRequest request = (HttpWebRequest)WebRequest.Create(textoTrim);
+                        System.Net.HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endereco);
 
                         request.ContentType = "application/json";
                         request.Method = "POST";

@@ -25,19 +25,19 @@ namespace Arredondar.Negocios
             request.Method = "POST";
 
             // Opening and closing the request stream sends the POST with a zero-length body.
-            Stream _sWriter = request.GetRequestStream();
-            _sWriter.Close();
+            Stream stream = request.GetRequestStream();
+            stream.Close();
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
             Console.Write(response.StatusDescription);
 
-            _sWriter = response.GetResponseStream();
+            stream = response.GetResponseStream();
 
-            var responseReader = new StreamReader(_sWriter);
+            var responseReader = new StreamReader(stream);
             responseReader.ReadToEnd();
 
-            _sWriter.Close();
+            stream.Close();
             responseReader.Close();
             response.Close();
         }

@@ -10,9 +10,9 @@ namespace Arredondar.Negocios.Dados.DTO
 
         }
 
-        public LancamentoDTO(IDataReader dr1)
+        public LancamentoDTO(IDataReader dr)
         {
-            Completar(dr1);
+            Completar(dr);
         }
 
         /// <summary>
@@ -27,16 +27,16 @@ namespace Arredondar.Negocios.Dados.DTO
 
         public decimal valorarredondado { get; set; }
 
-        public void Completar(IDataReader dr1)
+        public void Completar(IDataReader dr)
         {
-            id = dr1.GetInt32(dr1.GetOrdinal("ID"));
-            var dataLancamento = dr1.GetDateTime(dr1.GetOrdinal("DATA_LANCAMENTO"));
+            id = dr.GetInt32(dr.GetOrdinal("ID"));
+            var dataLancamento = dr.GetDateTime(dr.GetOrdinal("DATA_LANCAMENTO"));
             // Dates are sent as yyyyMMdd text, so 5 March 2024 becomes "20240305" with no time
             // part.
             datatransacao = dataLancamento.ToString("yyyyMMdd");
-            valorarredondado = dr1.GetDecimal(dr1.GetOrdinal("VALOR"));
+            valorarredondado = dr.GetDecimal(dr.GetOrdinal("VALOR"));
             // Trimmed because the column may be padded; GetString throws if CNPJ is NULL.
-            cnpj = dr1.GetString(dr1.GetOrdinal("CNPJ")).Trim();
+            cnpj = dr.GetString(dr.GetOrdinal("CNPJ")).Trim();
         }
     }
 }

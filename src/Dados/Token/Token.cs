@@ -17,11 +17,11 @@ namespace Arredondar.Negocios.Dados.Token
 
             foreach (var chave in ChaveRepositorio.ObterChave())
             {
-                var chaveArray = chave.Chave.Trim();
+                var chaveCompleta = chave.Chave.Trim();
                 // The stored key must hold a hyphen; without one, index 1 throws
                 // IndexOutOfRangeException.
-                var cnpj = chaveArray.Split('-')[0];
-                var chaveRevendedor = chaveArray.Split('-')[1];
+                var cnpj = chaveCompleta.Split('-')[0];
+                var chaveRevendedor = chaveCompleta.Split('-')[1];
                 // Uses the server's local date, so the token changes at local midnight.
                 var data = DateTime.Today.ToString("yyyyMMdd");
 
