@@ -43,14 +43,14 @@ namespace Arredondar.Negocios
 
                     try
                     {
-                        System.Net.HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endereco);
+                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endereco);
 
                         request.ContentType = "application/json";
                         request.Method = "POST";
 
                         // GetResponse throws on a non-success status, which skips the confirmation
                         // below and lands in the outer catch with the sent data.
-                        using (var sr = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()))
+                        using (var sr = new StreamReader(request.GetResponse().GetResponseStream()))
                         {
                             sr.ReadToEnd();
                         }
@@ -59,9 +59,9 @@ namespace Arredondar.Negocios
                         // the item stays pending and is posted again next run.
                         try
                         {
-                            string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["connection_BD"].ConnectionString;
+                            string connectionString = ConfigurationManager.ConnectionStrings["connection_BD"].ConnectionString;
 
-                            var script = string.Format("exec LX_ARREDONDAR_CONFIRMA_ENVIO_WS @id;");
+                            var script = "exec LX_ARREDONDAR_CONFIRMA_ENVIO_WS @id;";
 
                             using (SqlConnection conn = new SqlConnection(connectionString))
                             {
@@ -71,7 +71,7 @@ namespace Arredondar.Negocios
 
                                 // The id comes from the same row that was serialized and sent.
                                 command.Parameters.AddWithValue("@id", item.id);
-                                SqlDataReader drConsulta = command.ExecuteReader();
+                                command.ExecuteReader();
 
                                 command.Connection.Close();
                                 conn.Close();

@@ -19,9 +19,9 @@ namespace Arredondar.Negocios.Dados.Repositorio
 
             try
             {
-                string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["connection_BD"].ConnectionString;
+                string connectionString = ConfigurationManager.ConnectionStrings["connection_BD"].ConnectionString;
 
-                var script = string.Format("exec LX_ARREDONDAR_LANCAMENTOS_PENDENTES");
+                var script = "exec LX_ARREDONDAR_LANCAMENTOS_PENDENTES";
 
                 using (SqlConnection conn = new SqlConnection(connectionString))
                 using (SqlCommand command = new SqlCommand(script, conn))
